@@ -1,0 +1,168 @@
+using System;
+using System.Collections.Generic;
+
+using System.Threading;
+using System.Runtime.InteropServices;
+
+namespace GarriTor.Network.Jitter
+{
+    public class JitterBuffer<T> : IDisposable, IJitterBuffer where T : RTPFrame
+    {
+        UInt32 m_JitterThreshold = 0;
+        JitterThresholdMethod m_JitterThresholdMethod = new JitterThresholdMethod();
+
+        int m_LookAhead = 0;
+        bool m_MarkerTerminatesFrame = false;
+
+        SortedDictionary<uint, RTPFrame> jBuf;
+        SortMethod m_Sortby = SortMethod.Timestamp;
+
+        Mutex listLock;
+        public virtual uint FrameCount
+        {
+            get
+            {
+                lock (listLock)
+                {
+                    return (UInt32)jBuf.Count;
+                }
+            }
+        }
+        public virtual UInt32 JitterThreshold
+        {
+            get { return m_JitterThreshold; }
+            set { m_JitterThreshold = value; }
+        }
+        public virtual JitterThresholdMethod JitterThresholdMethod
+        {
+            get { return m_JitterThresholdMethod; }
+            set { m_JitterThresholdMethod = value; }
+        }
+        public virtual int LookAhead
+        {
+            get { return m_LookAhead; }
+            set { m_LookAhead = value; }
+        }
+        public virtual bool MarkerTerminatesFrame
+        {
+            [return: MarshalAsAttribute(UnmanagedType.U1)]
+            get { return m_MarkerTerminatesFrame; }
+            [param: MarshalAsAttribute(UnmanagedType.U1)]
+            set { m_MarkerTerminatesFrame = value; }
+        }
+        SortMethod Sortby
+        {
+            get { return m_Sortby; }
+            set { m_Sortby = value; }
+        }
+        public JitterBuffer()
+        {
+
+            m_Sortby = SortMethod.Timestamp;
+            jBuf = new SortedDictionary<uint, RTPFrame>();
+            LookAhead = 10;
+            MarkerTerminatesFrame = true;
+            JitterThreshold = 500;
+            JitterThresholdMethod = JitterThresholdMethod.FrameAge;
+            listLock = new Mutex();
+            
+        }
+        void ClearAll()
+        {
+            lock (listLock)
+            {
+                jBuf.Clear();
+            }
+        }
+        void DestroyMe()
+        {
+            this.Dispose();
+        }
+        public virtual void Add(RTPPacket packet)
+        {
+            lock (listLock)
+            {
+                RTPFrame frame;
+                uint ts = packet.Timestamp;
+                
+                if (jBuf.ContainsKey(ts))
+                    frame = jBuf[ts];
+                else
+                    frame = null;
+
+                if (frame != null)
+                {
+                    frame.AddPacket(packet);
+                }
+                else
+                {
+
+                    T frame2 = Activator.CreateInstance<T>();
+                    frame2.AddPacket(packet);
+                    frame = frame2;
+                    ts = frame.Timestamp;
+                    jBuf[ts] = frame;
+                }
+            } 
+
+        }
+        private RTPFrame FindEntry(RTPPacket packet)
+        {
+            uint ts = packet.Timestamp;
+            if (jBuf.ContainsKey(ts))
+                return jBuf[ts];
+            else
+                return null;
+        }
+        void AddFrame(RTPFrame frame)
+        {
+            uint ts2 = frame.Timestamp;
+            jBuf[ts2] = frame;
+        }
+        FrameState GetFrameState(RTPFrame frame)
+        {
+            int age = frame.Age;
+            if (JitterThresholdMethod == GarriTor.Network.Jitter.JitterThresholdMethod.FrameUpdateAge)
+                age = frame.UpdateAge;
+
+            
+
+
+            if (age >= JitterThreshold)
+            {
+                if (!MarkerTerminatesFrame)
+                    return FrameState.Ready;
+                else
+                {
+                    if (MarkerTerminatesFrame && frame.FrameComplete)
+                        return FrameState.Ready;
+                }
+                
+            }
+           
+            
+            return FrameState.Pending;
+        }
+
+        #region Dispose Pattern Members
+        protected virtual void Dispose([MarshalAsAttribute(UnmanagedType.U1)] bool disposing)
+        {
+
+            if (disposing)
+            {
+                ClearAll();
+            }
+            else
+            {
+                DestroyMe();
+            }
+        }
+
+        public void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+        #endregion
+    }
+}
