@@ -19,4 +19,13 @@ namespace GarriTor.Network
 		SEQUENCE_EQUAL = 1,
 		SEQUENCE_MISORDERED = 2,
 	}
+
+	/// <summary>
+	/// RTCP packet types (RFC 3550).
+	/// </summary>
+	public enum RTCPType
+	{
+		SR = 200,
+		RR = 201,
+	}
 }

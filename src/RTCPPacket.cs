@@ -4,6 +4,7 @@
  * subclass writes and reads its own bytes through a buffer and a by-ref offset.
  */
 using System;
+using System.Buffers.Binary;
 using System.Text;
 
 namespace GarriTor.Network
@@ -81,6 +82,43 @@ namespace GarriTor.Network
 
             GC.SuppressFinalize(this);
         }
+
+        #region header
+        /// <summary>
+        /// Writes the common header (version, padding, a report count of 0, the type and the length
+        /// in 32-bit words minus one) for a packet of the given octet length.
+        /// </summary>
+        protected void WriteHeader ( byte [ ] buffer, ref uint offset, int length )
+        {
+            buffer[offset]     = (byte)((version_ << 6) | (padding_ ? 0x20u : 0u));
+            buffer[offset + 1] = (byte)type_;
+            BinaryPrimitives.WriteUInt16BigEndian(buffer.AsSpan((int)offset + 2), (ushort)(length / 4 - 1));
+            offset += 4;
+        }
+
+        /// <summary>
+        /// Reads the common header and returns the offset at which the packet ends by its length
+        /// field.
+        /// </summary>
+        protected uint ReadHeader ( byte [ ] buffer, ref uint offset )
+        {
+            version_ = (uint)(buffer[offset] >> 6);
+            padding_ = (buffer[offset] & 0x20) != 0;
+            type_    = (RTCPType)buffer[offset + 1];
+
+            uint end = GetPacketEnd(buffer, offset);
+            offset += 4;
+            return end;
+        }
+
+        /// <summary>
+        /// The offset one past the packet that starts at offset, as its length field gives it.
+        /// </summary>
+        internal static uint GetPacketEnd ( byte [ ] buffer, uint offset )
+        {
+            return offset + 4u * (BinaryPrimitives.ReadUInt16BigEndian(buffer.AsSpan((int)offset + 2)) + 1u);
+        }
+        #endregion
 
         #region overrides
         /// <summary>

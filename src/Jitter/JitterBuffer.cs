@@ -106,6 +106,28 @@ namespace GarriTor.Network.Jitter
             } 
 
         }
+        /// <summary>
+        /// Removes and returns the oldest frame once it is ready, or while more than LookAhead
+        /// frames wait behind it even if it is still pending; otherwise returns null.
+        /// </summary>
+        public virtual RTPFrame GetNextFrame()
+        {
+            lock (listLock)
+            {
+                using (SortedDictionary<uint, RTPFrame>.Enumerator oldest = jBuf.GetEnumerator())
+                {
+                    if (!oldest.MoveNext())
+                        return null;
+
+                    RTPFrame frame = oldest.Current.Value;
+                    if (GetFrameState(frame) != FrameState.Ready && jBuf.Count <= LookAhead)
+                        return null;
+
+                    jBuf.Remove(oldest.Current.Key);
+                    return frame;
+                }
+            }
+        }
         private RTPFrame FindEntry(RTPPacket packet)
         {
             uint ts = packet.Timestamp;
