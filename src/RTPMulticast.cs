@@ -113,7 +113,8 @@ namespace GarriTor.Network
                 rtp_client.ExclusiveAddressUse = false;
                 rtp_client.Client.Bind(new IPEndPoint(IPAddress.Any, rtpLocal.Port));
 
-                rtp_client.Client.IOControl((int)SIO_UDP_CONNRESET, optionInValue, optionOutValue);
+                if (OperatingSystem.IsWindows())
+                    rtp_client.Client.IOControl((int)SIO_UDP_CONNRESET, optionInValue, optionOutValue);
                 rtp_client.JoinMulticastGroup(rtpRemote.Address);
             }
             else
@@ -126,7 +127,8 @@ namespace GarriTor.Network
 
                 try
                 {
-                    rtp_client.Client.IOControl((int)SIO_UDP_CONNRESET, optionInValue, optionOutValue);
+                    if (OperatingSystem.IsWindows())
+                        rtp_client.Client.IOControl((int)SIO_UDP_CONNRESET, optionInValue, optionOutValue);
                     rtp_client.JoinMulticastGroup(rtpRemote.Address);
                 }
                 catch (Exception) 
@@ -135,7 +137,8 @@ namespace GarriTor.Network
                     rtp_client.ExclusiveAddressUse = false;
                     rtp_client.Client.Bind(new IPEndPoint(IPAddress.Any, 20000));
 
-                    rtp_client.Client.IOControl((int)SIO_UDP_CONNRESET, optionInValue, optionOutValue);
+                    if (OperatingSystem.IsWindows())
+                        rtp_client.Client.IOControl((int)SIO_UDP_CONNRESET, optionInValue, optionOutValue);
                     rtp_client.JoinMulticastGroup(rtpRemote.Address);
                 }
             }
@@ -150,7 +153,8 @@ namespace GarriTor.Network
                 rtcp_client.ExclusiveAddressUse = false;
                 rtcp_client.Client.Bind(new IPEndPoint(IPAddress.Any, rtcpLocal.Port));
 
-                rtcp_client.Client.IOControl((int)SIO_UDP_CONNRESET, optionInValue, optionOutValue);
+                if (OperatingSystem.IsWindows())
+                    rtcp_client.Client.IOControl((int)SIO_UDP_CONNRESET, optionInValue, optionOutValue);
                 rtcp_client.JoinMulticastGroup(rtcpRemote.Address);
             }
 
@@ -176,8 +180,14 @@ namespace GarriTor.Network
                 {
                     if (client.Client != null)
                     {
-                        client.Client.Shutdown(SocketShutdown.Both);
-                        client.Close();
+                        try
+                        {
+                            client.Client.Shutdown(SocketShutdown.Both);
+                        }
+                        finally
+                        {
+                            client.Close();
+                        }
                     }
                 }
                 catch (Exception)

@@ -304,7 +304,7 @@ public abstract partial class RTPParticipant : System.IDisposable
 
     #region public uint OctetCount
     /// <summary>
-    /// SendTo adds the length of the whole serialized datagram to this count.
+    /// SendTo adds the payload length of each sent packet to this count, headers not included.
     /// </summary>
     public uint OctetCount 
     {
@@ -448,12 +448,12 @@ public abstract partial class RTPParticipant : System.IDisposable
 
 		int t = rtp_client.Send(tosend, tosend.Length, endpoint);
 		// The counters and sequence number advance only when Send reports every byte written. For
-		// example, a 172-byte datagram adds 172 to OctetCount, header included.
+		// example, a 172-byte datagram with a 12-byte header adds 160 to OctetCount.
 		if (t == tosend.Length)
 		{
 			this.SequenceNumber ++;
 			this.packetCount_++;
-			this.dataCount_ += (uint)tosend.Length;
+			this.dataCount_ += packet.DataSize;
 		}
 		
         // Returns 0 in every case, so the counters are the only sign of whether the send

@@ -104,7 +104,8 @@ namespace GarriTor.Network
                 rtp_client.ExclusiveAddressUse = false;
                 rtp_client.Client.Bind(rtpLocal);
 
-                rtp_client.Client.IOControl((int)SIO_UDP_CONNRESET, optionInValue, null);
+                if (OperatingSystem.IsWindows())
+                    rtp_client.Client.IOControl((int)SIO_UDP_CONNRESET, optionInValue, null);
             }
             else
             {
@@ -114,7 +115,8 @@ namespace GarriTor.Network
                 rtp_client = new UdpClient();
                 rtp_client.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.SendBuffer, 1500);
 
-                rtp_client.Client.IOControl((int)SIO_UDP_CONNRESET, optionInValue, null);
+                if (OperatingSystem.IsWindows())
+                    rtp_client.Client.IOControl((int)SIO_UDP_CONNRESET, optionInValue, null);
             }
 
             // Create RTCP Client only if needed
@@ -125,7 +127,8 @@ namespace GarriTor.Network
                 rtcp_client.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReceiveBuffer, 65535);
                 rtcp_client.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, ((int)1));
                 rtcp_client.ExclusiveAddressUse = false;
-                rtcp_client.Client.IOControl((int)SIO_UDP_CONNRESET, optionInValue, null);
+                if (OperatingSystem.IsWindows())
+                    rtcp_client.Client.IOControl((int)SIO_UDP_CONNRESET, optionInValue, null);
                 rtcp_client.Client.Bind(rtcpLocal);
             }
 
@@ -141,8 +144,14 @@ namespace GarriTor.Network
                 {
                     if (client.Client != null)
                     {
-                        client.Client.Shutdown(SocketShutdown.Both);
-                        client.Close();
+                        try
+                        {
+                            client.Client.Shutdown(SocketShutdown.Both);
+                        }
+                        finally
+                        {
+                            client.Close();
+                        }
                     }
                 }
                 catch (Exception)

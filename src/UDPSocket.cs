@@ -39,7 +39,12 @@ namespace GarriTor.Network
             // Close Sockets to release them
             if (socket_ != null)
             {
-                socket_.Shutdown(SocketShutdown.Both);
+                try
+                {
+                    socket_.Shutdown(SocketShutdown.Both);
+                }
+                catch (SocketException)
+                { }
                 socket_.Close();
 
                 IDisposable disposable = socket_ as IDisposable;
