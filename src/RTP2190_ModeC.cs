@@ -2,8 +2,8 @@
  * Holds the fields of the Mode C H.263 payload header: those of Mode B plus DBQ, TRB and TR. Every
  * property is a plain get and set with no range check, and a new instance reports 0 or false for
  * each until a caller sets it. ParseData neither calls the base nor reads the buffer; it only
- * moves the offset forward by eleven octets. F, PB, SBit, EBit and Src therefore keep whatever
- * values they already had.
+ * moves the offset forward past the twelve-octet header. F, PB, SBit, EBit and Src therefore keep
+ * whatever values they already had.
  */
 using System.Runtime.InteropServices;
 
@@ -341,12 +341,12 @@ namespace GarriTor.Network
 
         /// <summary>
         /// Because the buffer is never indexed, this call cannot throw for a short buffer; it only
-        /// adds eleven to the ref offset.
+        /// adds twelve, the Mode C header length, to the ref offset.
         /// </summary>
         public override void ParseData(byte[] buffer, ref int offset)
         {
             // We don't support this right now anyways, so skip it
-            offset += 11;
+            offset += 12;
         }
     }
 }

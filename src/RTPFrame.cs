@@ -373,7 +373,8 @@ namespace GarriTor.Network
 			
 			set
 			{
-                // Writes the value into every queued packet; timestamp_ itself is left unchanged.
+                // Retimes the frame and writes the value into every queued packet.
+                this.timestamp_ = (int)value;
                 System.Collections.Generic.SortedDictionary<uint, RTPPacket>.ValueCollection.Enumerator enumerator = sl.Values.GetEnumerator();
 
                 while (enumerator.MoveNext()) {
