@@ -128,6 +128,7 @@ namespace GarriTor.Network.Jitter
                 }
             }
         }
+
         private RTPFrame FindEntry(RTPPacket packet)
         {
             uint ts = packet.Timestamp;
