@@ -68,9 +68,9 @@ namespace GarriTor.Network
         {
             if (firstRun)
             {
-                // Starting max_seq one below the first number makes its delta 1, so the first
-                // packet is taken as in order.
-                max_seq = (ushort)(seq - 1);
+                // Starting max_seq at the first number makes its delta 0, so the first packet is
+                // taken as in order without counting a wrap.
+                max_seq = seq;
                 firstRun = false;
             }
             // The ushort cast makes the difference wrap: after max_seq 65530, seq 5 gives 11, a

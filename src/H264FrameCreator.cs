@@ -66,7 +66,7 @@ namespace GarriTor.Network
 
             frame = new RTPFrame();
             //the entire nal unit will fit in a single rtp packet
-            if (buffer.Length < mtu)
+            if (nallength <= mtu)
             {
                 p = new RTPPacket();
                 p.SSRC = ssrc_;
@@ -97,7 +97,7 @@ namespace GarriTor.Network
             {
                 p = new RTPPacket();
                 bufferlengthremain = buffer.Length - bufferIndex;
-                mtusize = mtu;
+                mtusize = mtu - 2; //leave room for the two fu preamble bytes
                 if (bufferlengthremain <= mtusize)
                 {
                     nalsize = (uint)bufferlengthremain;

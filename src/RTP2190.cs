@@ -3,7 +3,8 @@
  * copies the base packet, creates one parser for each header mode and then calls ParseData.
  * ParseData reads the F and PB flags from a common header to choose mode A, B or C, stores the
  * start and end bit offsets, and replaces DataPointer with the bytes that follow the header.
- * ToByteArray uses the stored mode to write the packet back out.
+ * ToByteArray uses the stored mode to write the packet back out; only mode A writes its payload
+ * header again.
  */
 using System;
 using System.Runtime.InteropServices;
@@ -129,12 +130,13 @@ namespace GarriTor.Network
             }
             else if (mode == RTP2190Modes.MODE_B)
             {
-                // Modes B and C write only their own header, starting at the caller's offset.
-                this.modeB.ToByteArray(buffer, ref offset);
+                // Modes B and C have no header writer, so they write the RTP header and the
+                // payload alone, as mode A does without CompileInfo.
+                base.ToByteArray(buffer, ref offset);
             }
             else if (mode == RTP2190Modes.MODE_C)
             {
-                this.modeC.ToByteArray(buffer, ref offset);
+                base.ToByteArray(buffer, ref offset);
             }
         }
 

@@ -28,7 +28,7 @@ namespace GarriTor.Network
         private int gobN;
 
         /// <summary>
-        /// An 11-bit field that contains the MBA of the next MB in sequence.
+        /// A 9-bit field that contains the MBA of the next MB in sequence.
         /// </summary>
         private int mbA;
 
@@ -284,36 +284,38 @@ namespace GarriTor.Network
             // GOBN is bits 7-3 of octet 2, so 0x48 gives 9.
             gobN = (buffer[offset] & 0xF8) >> 3;
 
-            // Two subsequent bytes are used here
-            mbA = (buffer[offset + 1] >> 2) + (buffer[offset] & 0xE0);
+            // Two subsequent bytes are used here: the low three bits of octet 2 are the top of MBA
+            // and bits 7-2 of octet 3 its lower six bits.
+            mbA = (buffer[offset + 1] >> 2) + ((buffer[offset] & 0x07) << 6);
             // Octets 2 and 3 were both read for MBA, so the offset steps over both at once to
             // reach the flag octet.
             offset += 2;
             
-            // Octet 4 holds the I, U, S and A flags in bits 7-4 and the upper three bits of HMV1
-            // in bits 2-0.
+            // Octet 4 holds the I, U, S and A flags in bits 7-4 and the upper four bits of HMV1
+            // in bits 3-0.
             intercoded = ((buffer[offset] & 0x80) >> 7) != 0;
             unrestrictedMotionVector = ((buffer[offset] & 0x40) >> 6) != 0;
             syntaxBasedArithmeticCoding = ((buffer[offset] & 0x20) >> 5) != 0;
             advancedPrediction = ((buffer[offset] & 0x10) >> 4) != 0;
-            // These three bits are shifted up by three to make room for the three bits that
+            // These four bits are shifted up by three to make room for the three bits that
             // complete HMV1 in the next octet.
-            hmv1 = (buffer[offset] & 0x7) << 3;
+            hmv1 = (buffer[offset] & 0xF) << 3;
             offset++;
 
-            // Completes HMV1: low bits 101 in octet 4 and top bits 011 in octet 5 give 40 + 3 =
+            // Completes HMV1: low bits 0101 in octet 4 and top bits 011 in octet 5 give 40 + 3 =
             // 43.
             hmv1 = ((buffer[offset] & 0xE0) >> 5) + hmv1;
-            // The low five bits of octet 5 start VMV1, and the next octet adds to this value.
-            vmv1 = (buffer[offset] & 0x1F);
+            // The low five bits of octet 5 are the upper bits of VMV1, shifted up by two to make
+            // room for the two bits in the next octet.
+            vmv1 = (buffer[offset] & 0x1F) << 2;
             offset++;
 
             // The top two bits of octet 6, taken as a value from 0 to 3, are added to the five
             // bits read from octet 5.
             vmv1 = ((buffer[offset] & 0xC0) >> 6) + vmv1;
-            // The low six bits of octet 6 start HMV2, and the top bit of octet 7 is added to it
-            // next.
-            hmv2 = (buffer[offset] & 0x3F);
+            // The low six bits of octet 6 are the upper bits of HMV2, shifted up by one to make
+            // room for the top bit of octet 7.
+            hmv2 = (buffer[offset] & 0x3F) << 1;
             offset++;
 
             hmv2 = ((buffer[offset] & 0x80) >> 7) + hmv2;

@@ -45,6 +45,7 @@ namespace GarriTor.Network
             pushedBytes = 0;
             DateTime now = DateTime.Now;
 			creationTime = now;
+			updateTime = now;
 			frameComplete = false;
 			customHeader = null;
 			timestamp_ = 0;
@@ -255,23 +256,26 @@ namespace GarriTor.Network
 		{
 			get
 			{
-                uint lastSequence = 0;
-                System.Collections.Generic.SortedDictionary<uint, RTPPacket>.ValueCollection.Enumerator enumerator = sl.Values.GetEnumerator();
+                lock (this.sl)
+                {
+                    uint lastSequence = 0;
+                    System.Collections.Generic.SortedDictionary<uint, RTPPacket>.ValueCollection.Enumerator enumerator = sl.Values.GetEnumerator();
 
-                RTPPacket p;
-                while (enumerator.MoveNext()) {
-                    p = enumerator.Current;
-                    // Reports a gap at the first neighbouring pair that is not consecutive, e.g.
-                    // 10, 11, 13 returns true at 13; a lastSequence of zero skips the test.
-                    if ((lastSequence != 0) 
-                            && (lastSequence + 1 != p.SequenceNumber)
-                                && ((short)lastSequence + 1 != (short)p.SequenceNumber)
-                                    )
-                        return true;
-                    lastSequence = p.SequenceNumber;
+                    RTPPacket p;
+                    while (enumerator.MoveNext()) {
+                        p = enumerator.Current;
+                        // Reports a gap at the first neighbouring pair that is not consecutive, e.g.
+                        // 10, 11, 13 returns true at 13; a lastSequence of zero skips the test.
+                        if ((lastSequence != 0) 
+                                && (lastSequence + 1 != p.SequenceNumber)
+                                    && ((short)lastSequence + 1 != (short)p.SequenceNumber)
+                                        )
+                            return true;
+                        lastSequence = p.SequenceNumber;
+                    }
+
+                    return false;
                 }
-
-                return false;
 			}
 		}
 		
@@ -402,17 +406,19 @@ namespace GarriTor.Network
                     this.timestamp_ = (int)packet.Timestamp;
                 }
 
-                // Seeds the lowest sequence from the first packet while it is still zero, then
-                // lowers it whenever a smaller number arrives; it is not reset when the queue
-                // empties.
-                if (lowestSequence_ == 0 && sl.Count == 0) {
+                // Seeds the lowest sequence from each packet that arrives at an empty queue, then
+                // lowers it whenever a smaller number arrives.
+                if (sl.Count == 0) {
                     this.lowestSequence_ = packet.SequenceNumber;
 				}
 				else if (sl.Count > 0 && lowestSequence_ > packet.SequenceNumber) {
 					this.lowestSequence_ = packet.SequenceNumber;
 				}
 				
-				// Handling packet, update byteCount
+				// Handling packet, update byteCount; a packet that it replaces no longer counts.
+                RTPPacket replaced;
+                if (sl.TryGetValue(packet.SequenceNumber, out replaced))
+                    this.pushedBytes -= replaced.DataSize;
                 this.pushedBytes = packet.DataSize + this.pushedBytes;
 
                 // Indexer assignment, so a repeated sequence number replaces the stored packet

@@ -334,9 +334,12 @@ public abstract partial class RTPParticipant : System.IDisposable
 		// Entries must be IPAddress objects for Contains in IsValidSender to match them.
 		set 
 		{
-			this.senderAddresses.Clear();
-			if (value != null)
-				this.senderAddresses.AddRange(value);
+			lock (this.senderAddresses)
+			{
+				this.senderAddresses.Clear();
+				if (value != null)
+					this.senderAddresses.AddRange(value);
+			}
 		}
 	}
 	#endregion
@@ -641,8 +644,11 @@ public abstract partial class RTPParticipant : System.IDisposable
 	{
 		// Safe rule if sender is not in list defined accept the packet if we 
 		// identify these as errors we have ever to reject the case
-		if (this.senderAddresses.Count > 0)
-			return this.senderAddresses.Contains(senderEndPoint.Address);
+		lock (this.senderAddresses)
+		{
+			if (this.senderAddresses.Count > 0)
+				return this.senderAddresses.Contains(senderEndPoint.Address);
+		}
 
 		return true;
 	}

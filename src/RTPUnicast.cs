@@ -93,8 +93,6 @@ namespace GarriTor.Network
             byte[] optionInValue = { 0x00 };
 
             // Create UDP sockets and bind them to their respective endpoint
-            rtp_client = new UdpClient();
-
             if (rtpLocal.Port != 0)
             {
                 // Prepare RTP for receiving data from sender

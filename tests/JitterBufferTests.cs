@@ -12,7 +12,7 @@ public class JitterBufferTests
     [Fact]
     public void ReadyFramesAreReleasedInTimestampOrder()
     {
-        JitterBuffer<RTPFrame> buffer = new JitterBuffer<RTPFrame> { JitterThreshold = 0 };
+        JitterBuffer<RTPFrame> buffer = new JitterBuffer<RTPFrame> { JitterThreshold = 60000 };
         buffer.Add(Packet(2000, 3, true));
         buffer.Add(Packet(1000, 1, false));
 
@@ -31,7 +31,7 @@ public class JitterBufferTests
     [Fact]
     public void APendingFrameIsReleasedOnceMoreThanLookAheadFramesWait()
     {
-        JitterBuffer<RTPFrame> buffer = new JitterBuffer<RTPFrame> { JitterThreshold = 0, LookAhead = 1 };
+        JitterBuffer<RTPFrame> buffer = new JitterBuffer<RTPFrame> { JitterThreshold = 60000, LookAhead = 1 };
         buffer.Add(Packet(1000, 1, false));
 
         Assert.Null(buffer.GetNextFrame());
@@ -41,5 +41,19 @@ public class JitterBufferTests
         Assert.Equal(1000u, buffer.GetNextFrame().Timestamp);
         Assert.Null(buffer.GetNextFrame());
         Assert.Equal(1u, buffer.FrameCount);
+    }
+
+    [Fact]
+    public void AnIncompleteFrameExpiresAtTheThreshold()
+    {
+        JitterBuffer<RTPFrame> buffer = new JitterBuffer<RTPFrame> { JitterThreshold = 200 };
+        buffer.Add(Packet(1000, 1, false));
+
+        Assert.Null(buffer.GetNextFrame());
+
+        Thread.Sleep(300);
+
+        Assert.False(buffer.GetNextFrame().FrameComplete);
+        Assert.Equal(0u, buffer.FrameCount);
     }
 }

@@ -148,7 +148,7 @@ public class SessionTests
     public void AMulticastGroupReceivesWhatIsSentToIt()
     {
         IPEndPoint group = new IPEndPoint(IPAddress.Parse("239.1.2.3"), 41050);
-        using RTPMulticast receiver = new RTPMulticast(new IPEndPoint(IPAddress.Any, 41050), group);
+        RTPMulticast receiver = new RTPMulticast(new IPEndPoint(IPAddress.Any, 41050), group);
         using RTPMulticast sender = new RTPMulticast(null, group);
         ConcurrentQueue<byte[]> received = new ConcurrentQueue<byte[]>();
         receiver.StartReceive((data, from) => received.Enqueue(data), null);
@@ -160,5 +160,7 @@ public class SessionTests
         Assert.Equal(sender.SSRC, p.SSRC);
         Assert.Equal(new byte[] { 1, 2, 3 }, p.DataPointer);
         Assert.Equal(5u, receiver.RTPReceiverInformation.Rtp.LastTimestamp);
+        receiver.Dispose();
+        using UdpClient rebound = new UdpClient(41050);
     }
 }

@@ -54,5 +54,14 @@ public class TimingTests
         Assert.Equal(100, jitter.Calculate(new RTPPacket(first) { Timestamp = 8400 }));
         Assert.Equal(93.75, jitter.Calculate(new RTPPacket(first) { Timestamp = 8400 }));
         Assert.Equal(93.75, jitter.CurrentJitter);
+
+        InterArrivalJitter steady = new InterArrivalJitter();
+        RTPPacket early = new RTPPacket { Timestamp = 0 };
+        Thread.Sleep(50);
+        RTPPacket late = new RTPPacket();
+        late.Timestamp = (uint)((late.CreationTime - early.CreationTime).Ticks * 90000 / TimeSpan.TicksPerSecond);
+        steady.Calculate(early);
+
+        Assert.InRange(steady.Calculate(late), 0, 1);
     }
 }

@@ -11,6 +11,18 @@ namespace GarriTor.Network.Jitter
         }
         int previousTransit;
         double jitter;
+        uint clockResolution = 90000;
+
+        /// <summary>
+        /// Gets or sets the RTP clock rate in ticks per second, by which arrival times are
+        /// converted to timestamp units; 90000 by default.
+        /// </summary>
+        public uint ClockResolution
+        {
+            get { return clockResolution; }
+            set { clockResolution = value; }
+        }
+
         public double Calculate(RTPPacket packet)
         {
             int d;
@@ -18,7 +30,11 @@ namespace GarriTor.Network.Jitter
             int prevTrans;
             DateTime ptime = packet.CreationTime;
 
-            int transit = (int)(ptime.ToFileTimeUtc() - packet.Timestamp);
+            long ticks = ptime.ToFileTimeUtc();
+            long arrival = ticks / TimeSpan.TicksPerSecond * clockResolution
+                + ticks % TimeSpan.TicksPerSecond * clockResolution / TimeSpan.TicksPerSecond;
+
+            int transit = (int)(arrival - packet.Timestamp);
             prevTrans = this.previousTransit;
 
             if (prevTrans == 0)

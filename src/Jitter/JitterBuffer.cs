@@ -107,8 +107,8 @@ namespace GarriTor.Network.Jitter
 
         }
         /// <summary>
-        /// Removes and returns the oldest frame once it is ready, or while more than LookAhead
-        /// frames wait behind it even if it is still pending; otherwise returns null.
+        /// Removes and returns the oldest frame once it is ready or expired, or while more than
+        /// LookAhead frames wait behind it even if it is still pending; otherwise returns null.
         /// </summary>
         public virtual RTPFrame GetNextFrame()
         {
@@ -120,7 +120,7 @@ namespace GarriTor.Network.Jitter
                         return null;
 
                     RTPFrame frame = oldest.Current.Value;
-                    if (GetFrameState(frame) != FrameState.Ready && jBuf.Count <= LookAhead)
+                    if (GetFrameState(frame) == FrameState.Pending && jBuf.Count <= LookAhead)
                         return null;
 
                     jBuf.Remove(oldest.Current.Key);
@@ -151,14 +151,16 @@ namespace GarriTor.Network.Jitter
             
 
 
+            if (MarkerTerminatesFrame && frame.FrameComplete)
+                return FrameState.Ready;
+
             if (age >= JitterThreshold)
             {
                 if (!MarkerTerminatesFrame)
                     return FrameState.Ready;
                 else
                 {
-                    if (MarkerTerminatesFrame && frame.FrameComplete)
-                        return FrameState.Ready;
+                    return FrameState.Expired;
                 }
                 
             }
@@ -174,6 +176,7 @@ namespace GarriTor.Network.Jitter
             if (disposing)
             {
                 ClearAll();
+                listLock.Dispose();
             }
             else
             {
