@@ -161,6 +161,7 @@ public class SessionTests
         Assert.Equal(new byte[] { 1, 2, 3 }, p.DataPointer);
         Assert.Equal(5u, receiver.RTPReceiverInformation.Rtp.LastTimestamp);
         receiver.Dispose();
+        Thread.Sleep(300);
         using UdpClient rebound = new UdpClient(41050);
     }
 }
