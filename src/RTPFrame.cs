@@ -411,7 +411,7 @@ namespace GarriTor.Network
                 if (sl.Count == 0) {
                     this.lowestSequence_ = packet.SequenceNumber;
 				}
-				else if (sl.Count > 0 && lowestSequence_ > packet.SequenceNumber) {
+				else if (lowestSequence_ > packet.SequenceNumber) {
 					this.lowestSequence_ = packet.SequenceNumber;
 				}
 				
