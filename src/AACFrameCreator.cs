@@ -10,7 +10,6 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.Runtime.InteropServices;
 
 namespace GarriTor.Network
 {
@@ -378,9 +377,7 @@ namespace GarriTor.Network
         /// </summary>
         public bool SingleAUMode
         {
-            [return: MarshalAs(UnmanagedType.U1)]
             get { return this.singleAUMode; }
-            [param: MarshalAs(UnmanagedType.U1)]
             set { this.singleAUMode = value; }
         }
 

@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.InteropServices;
 
 namespace GarriTor.Network
 {
@@ -229,9 +228,7 @@ namespace GarriTor.Network
         bool m_HasDuplicateMarkers = false;
         public virtual bool HasDuplicateMarkers
         {
-            [return: MarshalAsAttribute(UnmanagedType.U1)]
             get { return m_HasDuplicateMarkers; }
-            [param: MarshalAsAttribute(UnmanagedType.U1)]
             set { m_HasDuplicateMarkers = value; }
         }
     }

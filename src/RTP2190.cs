@@ -7,7 +7,6 @@
  * header again.
  */
 using System;
-using System.Runtime.InteropServices;
 
 namespace GarriTor.Network
 {
@@ -190,13 +189,10 @@ namespace GarriTor.Network
 
         public bool CompileInfo
         {
-            // MarshalAs U1 marshals the bool as a single byte.
-            [return: MarshalAs(UnmanagedType.U1)]
             get
             {
                 return this.compileInfo;
             }
-            [param: MarshalAs(UnmanagedType.U1)]
             set
             {
                 this.compileInfo = value;
@@ -210,7 +206,7 @@ namespace GarriTor.Network
             this.modeC = new RTP2190_ModeC();
         }
 
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+        protected virtual void Dispose(bool disposing)
         {
         }
 

@@ -6,7 +6,6 @@
  * steps over consecutive reads, so the order of the reads and increments matters. The properties
  * store whatever they are given with no range check.
  */
-using System.Runtime.InteropServices;
 
 namespace GarriTor.Network
 {
@@ -136,14 +135,11 @@ namespace GarriTor.Network
         /// </summary>
         public bool Intercoded
         {
-            // Marshaled as a single byte, like the base class's F and PB.
-            [return: MarshalAs(UnmanagedType.U1)]
             get
             {
                 return intercoded;
             }
 
-            [param: MarshalAs(UnmanagedType.U1)]
             set
             {
                 intercoded = value;
@@ -155,13 +151,11 @@ namespace GarriTor.Network
         /// </summary>
         public bool UnrestrictedMotionVector
         {
-            [return: MarshalAs(UnmanagedType.U1)]
             get
             {
                 return unrestrictedMotionVector;
             }
 
-            [param: MarshalAs(UnmanagedType.U1)]
             set
             {
                 unrestrictedMotionVector = value;
@@ -173,13 +167,11 @@ namespace GarriTor.Network
         /// </summary>
         public bool SyntaxBasedArithmeticCoding
         {
-            [return: MarshalAs(UnmanagedType.U1)]
             get
             {
                 return syntaxBasedArithmeticCoding;
             }
 
-            [param: MarshalAs(UnmanagedType.U1)]
             set
             {
                 syntaxBasedArithmeticCoding = value;
@@ -191,13 +183,11 @@ namespace GarriTor.Network
         /// </summary>
         public bool AdvancedPrediction
         {
-            [return: MarshalAs(UnmanagedType.U1)]
             get
             {
                 return advancedPrediction;
             }
 
-            [param: MarshalAs(UnmanagedType.U1)]
             set
             {
                 advancedPrediction = value;

@@ -7,7 +7,6 @@
  * bound them to their bit widths.
  */
 using System;
-using System.Runtime.InteropServices;
 
 namespace GarriTor.Network
 {
@@ -49,15 +48,11 @@ namespace GarriTor.Network
         /// </summary>
         public bool F
         {
-            // When marshaled to unmanaged callers, the bool is passed as a single byte rather than
-            // the default four-byte form.
-            [return: MarshalAs(UnmanagedType.U1)]
             get
             {
                 return f;
             }
 
-            [param: MarshalAs(UnmanagedType.U1)]
             set
             {
                 f = value;
@@ -69,13 +64,11 @@ namespace GarriTor.Network
         /// </summary>
         public bool PB
         {
-            [return: MarshalAs(UnmanagedType.U1)]
             get
             {
                 return pB;
             }
 
-            [param: MarshalAs(UnmanagedType.U1)]
             set
             {
                 pB = value;

@@ -5,7 +5,6 @@
  * moves the offset forward past the twelve-octet header. F, PB, SBit, EBit and Src therefore keep
  * whatever values they already had.
  */
-using System.Runtime.InteropServices;
 
 namespace GarriTor.Network
 {
@@ -219,15 +218,11 @@ namespace GarriTor.Network
         /// </summary>
         public bool Intercoded
         {
-            // These bool accessors are marshaled as a single byte, matching the base class's F and
-            // PB.
-            [return: MarshalAs(UnmanagedType.U1)]
             get
             {
                 return intercoded;
             }
 
-            [param: MarshalAs(UnmanagedType.U1)]
             set
             {
                 intercoded = value;
@@ -239,13 +234,11 @@ namespace GarriTor.Network
         /// </summary>
         public bool UnrestrictedMotionVector
         {
-            [return: MarshalAs(UnmanagedType.U1)]
             get
             {
                 return unrestrictedMotionVector;
             }
 
-            [param: MarshalAs(UnmanagedType.U1)]
             set
             {
                 unrestrictedMotionVector = value;
@@ -257,13 +250,11 @@ namespace GarriTor.Network
         /// </summary>
         public bool SyntaxBasedArithmeticCoding
         {
-            [return: MarshalAs(UnmanagedType.U1)]
             get
             {
                 return syntaxBasedArithmeticCoding;
             }
 
-            [param: MarshalAs(UnmanagedType.U1)]
             set
             {
                 syntaxBasedArithmeticCoding = value;
@@ -275,13 +266,11 @@ namespace GarriTor.Network
         /// </summary>
         public bool AdvancedPrediction
         {
-            [return: MarshalAs(UnmanagedType.U1)]
             get
             {
                 return advancedPrediction;
             }
 
-            [param: MarshalAs(UnmanagedType.U1)]
             set
             {
                 advancedPrediction = value;

@@ -2,7 +2,6 @@ using System;
 using System.Net;
 using System.Net.Sockets;
 using System.Runtime.ExceptionServices;
-using System.Runtime.InteropServices;
 
 namespace GarriTor.Network
 {
@@ -36,7 +35,7 @@ namespace GarriTor.Network
             this.Dispose(); 
         } 
         [HandleProcessCorruptedStateExceptions]
-        override protected void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+        override protected void Dispose(bool disposing)
         {
             if (disposing)
             {

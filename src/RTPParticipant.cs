@@ -17,7 +17,6 @@ using System.IO.IsolatedStorage;
 using System.Net;
 using System.Net.Sockets;
 using System.Diagnostics;
-using System.Runtime.InteropServices;
 using System.Collections;
 using System.Collections.Generic;
 using System.Threading;
@@ -29,10 +28,8 @@ public abstract partial class RTPParticipant : System.IDisposable
     #region delegate RTCPTimerCallBack
 	
 	/// <summary>
-	/// Marshals the return value as a single byte so the bool has a fixed one-byte layout across
-	/// the managed boundary.
+	/// Approves a report that the RTCP timer proposes: returning false keeps it from being sent.
 	/// </summary>
-	[return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
 	public delegate bool RTCPTimerCallBack(RTPParticipant participant
 										  ,RTCPCompoundPacket proposedReport);
     #endregion
@@ -289,7 +286,6 @@ public abstract partial class RTPParticipant : System.IDisposable
 	/// </summary>
 	public bool IsRTCPActive
 	{
-		[return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] 
 		get { return isRTCPActive_;}
 	}
 	#endregion
@@ -319,9 +315,7 @@ public abstract partial class RTPParticipant : System.IDisposable
 	/// </summary>
 	public virtual bool Active
     {
-        [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] 
         get { return active_; }
-        [param: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] 
         set { active_ = value; }
     }
     #endregion
@@ -601,7 +595,6 @@ public abstract partial class RTPParticipant : System.IDisposable
 	#endregion
 
 	#region bool BeginSendTo(UdpClient client, byte[] Buffer, int length, IPEndPoint endpoint)
-    [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] 
 	protected bool BeginSendTo(UdpClient client, byte[] Buffer, int length, IPEndPoint endpoint)
 	{
 		try
@@ -639,7 +632,6 @@ public abstract partial class RTPParticipant : System.IDisposable
 	/// <summary>
 	/// Only the address is compared, so any port from an allowed host passes.
 	/// </summary>
-	[return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] 
 	protected bool IsValidSender(IPEndPoint senderEndPoint)
 	{
 		// Safe rule if sender is not in list defined accept the packet if we 
@@ -776,7 +768,7 @@ public abstract partial class RTPParticipant : System.IDisposable
 	/// <summary>
 	/// Releases managed resources only when called with true, as Dispose() does.
 	/// </summary>
-	protected virtual void Dispose([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]bool disposing)
+	protected virtual void Dispose(bool disposing)
 	{
 		if (disposing)
 		{

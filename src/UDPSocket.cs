@@ -55,7 +55,7 @@ namespace GarriTor.Network
                 }
             }
         }
-        virtual protected void Dispose([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool disposing)
+        virtual protected void Dispose(bool disposing)
         { 
             if (disposing)
             {

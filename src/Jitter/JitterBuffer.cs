@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using System.Threading;
-using System.Runtime.InteropServices;
 
 namespace GarriTor.Network.Jitter
 {
@@ -45,9 +44,7 @@ namespace GarriTor.Network.Jitter
         }
         public virtual bool MarkerTerminatesFrame
         {
-            [return: MarshalAsAttribute(UnmanagedType.U1)]
             get { return m_MarkerTerminatesFrame; }
-            [param: MarshalAsAttribute(UnmanagedType.U1)]
             set { m_MarkerTerminatesFrame = value; }
         }
         SortMethod Sortby
@@ -170,7 +167,7 @@ namespace GarriTor.Network.Jitter
         }
 
         #region Dispose Pattern Members
-        protected virtual void Dispose([MarshalAsAttribute(UnmanagedType.U1)] bool disposing)
+        protected virtual void Dispose(bool disposing)
         {
 
             if (disposing)
