@@ -530,7 +530,7 @@ public abstract partial class RTPParticipant : System.IDisposable
 				this.RTPReceiverInformation.Rtp.InterArrivalJitter.Calculate(p);
 			}
 		}
-		catch(Exception e) 
+		catch(Exception) 
 		{} // Do not process the ill RTP packet
 	}
 	#endregion
@@ -604,7 +604,7 @@ public abstract partial class RTPParticipant : System.IDisposable
 			client.BeginSend(Buffer, length, endpoint, EndSendTo, client);
 			return true;
 		}
-		catch (Exception e)
+		catch (Exception)
 		{}  // Exception will be raised if the there are no receivers
 		
 		return false;
@@ -622,7 +622,7 @@ public abstract partial class RTPParticipant : System.IDisposable
 			UdpClient cli = (UdpClient) ar.AsyncState;
 			cli.EndSend(ar);
 		} 
-		catch (Exception e)
+		catch (Exception)
 		{
 		} // Exactly when we have an destination errror.
     }
@@ -661,8 +661,6 @@ public abstract partial class RTPParticipant : System.IDisposable
         IPEndPoint sendersEP = null;
 		byte[] temp = null; 
 
-		Exception ex0, ex1; ex0 = null; ex1 = null;
-		
 		if (this.receiveEnabled)
 		{
 			// Get the data from RTP Client
@@ -688,8 +686,7 @@ public abstract partial class RTPParticipant : System.IDisposable
 			}
 			catch(Exception er)
 			{
-				ex0 = er;
-				Debug.WriteLine(ex0.ToString());
+				Debug.WriteLine(er.ToString());
 			}
 
 			// OK We received something. Arrange another receive
@@ -702,8 +699,7 @@ public abstract partial class RTPParticipant : System.IDisposable
 			} 
 			catch (Exception er)
 			{
-				ex1 = er;
-				Debug.WriteLine(ex1.ToString());
+				Debug.WriteLine(er.ToString());
 			}
 		}
 	}
@@ -747,7 +743,7 @@ public abstract partial class RTPParticipant : System.IDisposable
 						this.UpdateRTCPStatistic(temp, sendersEP);
                     }
 				}
-				catch(Exception ex)
+				catch(Exception)
 				{
 					// Exception is raised for connection-reset-by-peer
 					// because the socket is connectionless
@@ -757,7 +753,7 @@ public abstract partial class RTPParticipant : System.IDisposable
                 state.udpClient.BeginReceive(RTCPClientCallback, state);
 			}
 		}
-		catch (Exception e)
+		catch (Exception)
 		{
 			Debug.WriteLine("RTCP BeginReceive exception.");
 		}

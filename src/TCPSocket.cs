@@ -55,7 +55,7 @@ namespace GarriTor.Network
 			{
 				return socket_.Send(buffer);
 			}
-			catch(Exception e)
+			catch(Exception)
 			{}
 
 			return 0;
@@ -69,7 +69,7 @@ namespace GarriTor.Network
 			{
 				return socket_.Receive(buffer);
 			}
-			catch(Exception e)
+			catch(Exception)
 			{}
 
 			return 0;
