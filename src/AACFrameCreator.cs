@@ -96,9 +96,8 @@ namespace GarriTor.Network
             this.clockResolution = 44100;
             this.payloadType = 96;
 
-            AACFrameCreatorDataLayout datalayout = new AACFrameCreatorDataLayout();
-            mimeDataLayout = datalayout;
-            datalayout.SizeLength = 13;
+            mimeDataLayout = new AACFrameCreatorDataLayout();
+            mimeDataLayout.SizeLength = 13;
             mimeDataLayout.IndexLength = 3;
             this.streamType = 0;
         }
@@ -124,13 +123,9 @@ namespace GarriTor.Network
             int num6;
             int num7 = 0;
             this.HeaderStripOffset = 0;
-            uint num8;
             int num9;
             int num10;
-            AACFrameCreatorDataLayout str;
             int num11;
-            uint num12;
-            double num13;
             // An empty list, or one holding only empty buffers, yields null rather than an empty
             // frame.
             foreach (MediaPackage str2 in bufferList)
@@ -149,7 +144,7 @@ namespace GarriTor.Network
             {
                 // Detection runs only while streamType is 0. An unrecognized first buffer leaves
                 // it at 0, so buffers are copied whole and detection is retried on the next call.
-                if ((streamType == 0))
+                if (streamType == 0)
                 {
                     byte[] header = bufferList[0].Buffer;
 
@@ -165,7 +160,7 @@ namespace GarriTor.Network
                     }
                     else
                     {
-                        if (((byte)(header[0] & 0x0F) == 0x0F) &&
+                        if (((header[0] & 0x0F) == 0x0F) &&
                             (header[1] == 0xFF))
                         {
                             streamType = 2;
@@ -173,7 +168,7 @@ namespace GarriTor.Network
                         else
                         {
                             if((header[0] == 0xFF) &&
-                                ((byte)(header[1] & 0xF0) == 0xF0))
+                                ((header[1] & 0xF0) == 0xF0))
                             {
                                 streamType = 2;
                             }
@@ -236,11 +231,9 @@ namespace GarriTor.Network
                 // Two bytes for the header-section length, two per frame, plus the payloads. With
                 // j=2 and k=1200 that is 1206 bytes.
                 rtpPacketData = new byte[(j * 2) + k + 2];
-                str = this.MimeDataLayout;
-                
                 // Header-section length in bits, big-endian. With the default 13+3 bits and j=2
                 // this is 32, written as 0x00 0x20.
-                n = (this.MimeDataLayout.SizeLength + str.IndexLength) * j;
+                n = (this.MimeDataLayout.SizeLength + this.MimeDataLayout.IndexLength) * j;
                 rtpPacketData[0] = (byte)(n >> 8);
                 rtpPacketData[1] = ((byte)n);
                 l = 2;
@@ -281,23 +274,19 @@ namespace GarriTor.Network
 
                 // The packet takes the current number and the counter moves on. UInt32 wraps at
                 // its maximum.
-                num8 = this.sequenceNumber;
-                this.sequenceNumber = num8 + 1;
-                rtpPacket.SequenceNumber = num8;
+                rtpPacket.SequenceNumber = this.sequenceNumber;
+                this.sequenceNumber++;
                 rtpPacket.PayloadType = this.payloadType;
                 rtpPacket.Marker = true;
                 
                 // The counter advances before use, so with an incrementor of 1024 the first packet
                 // ever gets 1024 and the next gets 2048.
                 currentTimestamp = (uint)this.timestampIncrementor + currentTimestamp;
-                MediaPackage Package = bufferList[i];
-                num13 = this.clockResolution;
-                num12 = this.timestampOffset;
 
                 // The default timestamp is the first frame's start time times ClockResolution plus
                 // TimestampOffset. At 44100, a start time of 2 gives 88200. A nonzero incrementor
                 // replaces it.
-                rtpPacket.Timestamp = (uint)(Package.startTime * num13) + this.timestampOffset;
+                rtpPacket.Timestamp = (uint)(bufferList[i].startTime * this.clockResolution) + this.timestampOffset;
                 if (this.timestampIncrementor != 0)
                 {
                     rtpPacket.Timestamp = currentTimestamp;
@@ -412,16 +401,14 @@ namespace GarriTor.Network
 
                 this.HeaderStripOffset = 7;
 
-                byte[] Header = Buffer;
-
                 ushort frame_length;
                 ushort aac_frame_length;
                 // A set low bit in byte 1 means no 2-byte checksum follows the header.
-                bool protection_absent = ((byte)((Header[1] & 0x01) == 0x01 ? 1 : 0) == 1) ? true : false;
+                bool protection_absent = (Buffer[1] & 0x01) == 0x01;
                 // The 13-bit total frame length comes from the low 2 bits of byte 3, all of byte 4
                 // and the top 3 bits of byte 5. Bytes 0x00, 0x20, 0x60 give 256 + 3 = 259, leaving
                 // 252 payload bytes after the 7-byte header.
-                aac_frame_length = (ushort)(((Header[3] << 11) & 0x00001800) | (Header[4] << 3) | ((Header[5] & 0x000000E0) >> 5));
+                aac_frame_length = (ushort)(((Buffer[3] << 11) & 0x00001800) | (Buffer[4] << 3) | ((Buffer[5] & 0x000000E0) >> 5));
                 frame_length = aac_frame_length;
 
                 if(frame_length > 7)

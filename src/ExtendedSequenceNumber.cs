@@ -134,10 +134,8 @@ namespace GarriTor.Network
             }
 
             // The current wrap count is applied to every packet, whichever branch it took.
-            uint tmp = seq + wrap_around_count * 65536u;
-
-            last_sequence = tmp;
-            return tmp;
+            last_sequence = seq + wrap_around_count * 65536u;
+            return last_sequence;
         }
 
         /// <summary>

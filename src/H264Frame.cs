@@ -26,7 +26,6 @@ namespace GarriTor.Network
 
         public override void AddPacket(RTPPacket p)
         {
-            bool isMarker = true;
             uint seqIndex;
             uint dest;
             RTPPacket p2 = null;
@@ -40,7 +39,7 @@ namespace GarriTor.Network
 
             byte type = (byte)(p.DataPointer[0] & 0x1F);
 
-            if (PacketCount == 0 && p.Marker == isMarker && HasDuplicateMarkers == true)
+            if (PacketCount == 0 && p.Marker && HasDuplicateMarkers)
                 p.Timestamp = p.Timestamp - 1;
 
             if (type == 24)//this is a aggregated packet
@@ -98,7 +97,7 @@ namespace GarriTor.Network
                 packetprocessedbefore = true;
             }
 
-            if (p.Marker == isMarker)
+            if (p.Marker)
             {
                 FrameComplete = true;
             }
@@ -141,7 +140,7 @@ namespace GarriTor.Network
                     p = GetNextPacket();
 
                     //if the nal type is not 28 then its not a NAL_FU_A message
-                    if ((byte)(p.DataPointer[0] & (byte)31) != 28)
+                    if ((p.DataPointer[0] & 31) != 28)
                     {
                         completeFlagReached = true;
 
@@ -149,25 +148,25 @@ namespace GarriTor.Network
                     }
                     else
                     {
-                        bool startFlag = (byte)((byte)(p.DataPointer[1] & (byte)0x80) == (byte)0x80 ? 1 : 0) != 0;
-                        bool completeFlag = (byte)((byte)(p.DataPointer[1] & (byte)0x40) == (byte)0x40 ? 1 : 0) != 0;
+                        bool startFlag = (p.DataPointer[1] & 0x80) == 0x80;
+                        bool completeFlag = (p.DataPointer[1] & 0x40) == 0x40;
 
-                        if (startFlag == true)
+                        if (startFlag)
                         {
                             fuindicatorpreparsed = true;
 
 
                             byte indicator = p.DataPointer[0];
 
-                            uint nal_type = (uint)(indicator & (uint)0xe0);
+                            uint nal_type = (uint)(indicator & 0xe0);
                             byte nal =
-                              (byte)((p.DataPointer[1] & (byte)0x1f) +
+                              (byte)((p.DataPointer[1] & 0x1f) +
                               nal_type);
                             p.DataPointer[1] = nal;
                             startOffset = 1;
 
                         }
-                        else if (fuindicatorpreparsed == true)
+                        else if (fuindicatorpreparsed)
                         {
                             startOffset = 2;
                         }
@@ -175,16 +174,16 @@ namespace GarriTor.Network
                         {
                             byte indicator = p.DataPointer[0];
 
-                            uint nal_type = (uint)(indicator & (uint)0xe0);
+                            uint nal_type = (uint)(indicator & 0xe0);
                             byte nal =
-                              (byte)((p.DataPointer[1] & (byte)0x1f) +
+                              (byte)((p.DataPointer[1] & 0x1f) +
                               nal_type);
                             p.DataPointer[1] = nal;
                             startOffset = 1;
                         }
 
 
-                        if (completeFlag == true)
+                        if (completeFlag)
                         {
                             completeFlagReached = true;
 

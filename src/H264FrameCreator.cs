@@ -21,9 +21,7 @@ namespace GarriTor.Network
             clock_ = clockResolution;
             framerate_ = framerate;
             payloadType_ = payloadType;
-            Random rand;
-            DateTime d = DateTime.Now;
-            rand = new Random(d.Millisecond);
+            Random rand = new Random(DateTime.Now.Millisecond);
             timestamp_ = (uint)rand.Next();
             seqnum_ = (uint)rand.Next();
         }
@@ -91,7 +89,7 @@ namespace GarriTor.Network
             startFlag = true; //this is the beginning nal
 
             buf = new Byte[2];
-            buf[0] = (Byte)((nal & (uint)0xe0) + 28); // create first preamble need all bits from the original nal packet
+            buf[0] = (Byte)((nal & 0xe0) + 28); // create first preamble need all bits from the original nal packet
 
             while (bufferIndex < buffer.Length)
             {
@@ -101,7 +99,7 @@ namespace GarriTor.Network
                 if (bufferlengthremain <= mtusize)
                 {
                     nalsize = (uint)bufferlengthremain;
-                    buf[1] = (Byte)((nal & (uint)31) + 64);//create end preamble
+                    buf[1] = (Byte)((nal & 31) + 64);//create end preamble
                     p.Marker = true;
                 }
                 else
@@ -116,7 +114,7 @@ namespace GarriTor.Network
                     }
                     else
                     {
-                        buf[1] = (Byte)((nal & 31));//create second preamble for NAL_FU_A middle packet
+                        buf[1] = (Byte)(nal & 31);//create second preamble for NAL_FU_A middle packet
                     }
                     p.Marker = false;
                 }
@@ -132,7 +130,7 @@ namespace GarriTor.Network
                 Array.Copy(buffer, bufferIndex, p.DataPointer, 2, nalsize);
                 frame.AddPacket(p);
                 //advance the buffer nalsize
-                bufferIndex = (int)nalsize + bufferIndex; ;
+                bufferIndex = (int)nalsize + bufferIndex;
 
             }
             timestamp_ = (uint)((double)clock_ / framerate_) + timestamp_;

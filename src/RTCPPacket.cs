@@ -127,9 +127,7 @@ namespace GarriTor.Network
         public override string ToString ( )
         {
             StringBuilder str = new StringBuilder();
-            uint versionTemp  = Version;
-
-            str.AppendLine(string.Format("Version: {0}", versionTemp));
+            str.AppendLine(string.Format("Version: {0}", Version));
             str.AppendLine(string.Format("Padding: {0}", Padding));
             str.AppendLine(string.Format("Type: {0}", PacketType));
 

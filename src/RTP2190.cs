@@ -36,7 +36,6 @@ namespace GarriTor.Network
 
         public void ParseData(byte[] buffer, ref int offset)
         {
-            bool running = true;
             // A buffer shorter than 2 bytes is marked invalid, and mode and payload are left
             // unchanged.
             if (buffer.Length < 2)
@@ -67,7 +66,7 @@ namespace GarriTor.Network
                     this.mode = RTP2190Modes.MODE_A;
                     this.modeA.ParseData(buffer, ref offset);
                 }
-                if ((base2.F == running) && !base2.PB)
+                if (base2.F && !base2.PB)
                 {
                     if ((buffer.Length - 10) < 0)
                     {
@@ -77,7 +76,7 @@ namespace GarriTor.Network
                     this.mode = RTP2190Modes.MODE_B;
                     this.modeB.ParseData(buffer, ref offset);
                 }
-                if ((base2.F == running) && (base2.PB == running))
+                if (base2.F && base2.PB)
                 {
                     if ((buffer.Length - 14) < 0)
                     {
@@ -108,8 +107,7 @@ namespace GarriTor.Network
         public override void ToByteArray(byte[] buffer, ref uint offset)
         {
             uint headerSize;
-            RTP2190Modes mode = this.mode;
-            if (mode == RTP2190Modes.MODE_A)
+            if (this.mode == RTP2190Modes.MODE_A)
             {
                 // The RTP header size is saved before base.ToByteArray moves offset to the end of
                 // the payload.
@@ -127,13 +125,13 @@ namespace GarriTor.Network
                     offset += 4;
                 }
             }
-            else if (mode == RTP2190Modes.MODE_B)
+            else if (this.mode == RTP2190Modes.MODE_B)
             {
                 // Modes B and C have no header writer, so they write the RTP header and the
                 // payload alone, as mode A does without CompileInfo.
                 base.ToByteArray(buffer, ref offset);
             }
-            else if (mode == RTP2190Modes.MODE_C)
+            else if (this.mode == RTP2190Modes.MODE_C)
             {
                 base.ToByteArray(buffer, ref offset);
             }

@@ -152,17 +152,10 @@ namespace GarriTor.Network
         /// at output, the offset of the octet holding the SRC bits.</param>
         public virtual void ToByteArray(byte[] buffer, ref uint offset)
         {
-            byte b1, b2, b3, b4;
             // Convert.ToByte maps true to 1 and false to 0, so each flag fits its one-bit position
-            // without masking.
-            b1 = Convert.ToByte(f);
-            b2 = Convert.ToByte(pB);
-            b3 = (byte)sBit;
-            b4 = (byte)eBit;
-
-            // The masks keep oversized values from spilling into neighboring fields: SBit 9 shifts
-            // to 0x48, and masking with 0x38 stores it as 1.
-            buffer[offset] = (byte)((b1 << 7) | ((b3 << 3) & 0x38) | (b4 & 7) | (b2 << 6));
+            // without masking. The masks keep oversized values from spilling into neighboring
+            // fields: SBit 9 shifts to 0x48, and masking with 0x38 stores it as 1.
+            buffer[offset] = (byte)((Convert.ToByte(f) << 7) | ((sBit << 3) & 0x38) | (eBit & 7) | (Convert.ToByte(pB) << 6));
             offset++;
 
             // This write replaces the whole octet and leaves its low five bits zero for a subclass

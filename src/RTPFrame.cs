@@ -26,7 +26,7 @@ namespace GarriTor.Network
 		private DateTime creationTime;
 		private DateTime updateTime;
 		private bool frameComplete;
-		private int timestamp_;
+		private uint timestamp_;
 		private uint lowestSequence_;
 		private byte[] customHeader;
 		/// <summary>
@@ -69,11 +69,9 @@ namespace GarriTor.Network
 		/// </summary>
 		public virtual void AddPacket(RTPPacket p)
 		{
-            bool marker = true;
-
             AddPacketToQueue(p);
 
-            if (p.Marker == marker)
+            if (p.Marker)
 			{
 				frameComplete = true;
 			}
@@ -115,7 +113,6 @@ namespace GarriTor.Network
 				}
 
                 uint fdSize = (uint)customHeaderSize;
-                uint lastSequence = 0;
 
                 int prev_endBitOffset = 0;
 
@@ -124,8 +121,6 @@ namespace GarriTor.Network
                 RTPPacket pkt;
                 while (enumerator.MoveNext()) {
                     pkt = enumerator.Current;
-
-                    lastSequence = pkt.SequenceNumber;
 
                     int start = 0;
                     // fix bit shifting if necessary
@@ -139,9 +134,9 @@ namespace GarriTor.Network
                         // a mask with low byte 0xF8: bits 3 to 7 come from the buffer and bits 0
                         // to 2 from the packet. Because the test is fdSize above zero, the merge
                         // can also touch the last custom header byte.
-                        byte mergedint = (byte)((uint)FrameData[fdSize - 1] & mask);
-                        mergedint |= (byte)((uint)(pkt.DataPointer[0] & ~mask) | (uint)mergedint);
-                        FrameData[fdSize - 1] = (byte)mergedint;
+                        byte mergedint = (byte)(FrameData[fdSize - 1] & mask);
+                        mergedint |= (byte)((pkt.DataPointer[0] & ~mask) | mergedint);
+                        FrameData[fdSize - 1] = mergedint;
                         // The packet's first byte is already folded in, so copying starts one byte
                         // later and the frame comes out one byte shorter.
                         start = 1;
@@ -299,11 +294,8 @@ namespace GarriTor.Network
 		{
 			get
 			{
-                TimeSpan ts;
-                DateTime now = DateTime.Now;
-                ts = now.Subtract(creationTime);
                 // Milliseconds since construction, measured by the local clock.
-                return (int)ts.TotalMilliseconds;
+                return (int)DateTime.Now.Subtract(creationTime).TotalMilliseconds;
 			}
 		}
 		
@@ -311,10 +303,7 @@ namespace GarriTor.Network
 		{
 			get
 			{
-                TimeSpan ts;
-                DateTime now = DateTime.Now;
-                ts = now.Subtract(updateTime);
-                return (int)ts.TotalMilliseconds;
+                return (int)DateTime.Now.Subtract(updateTime).TotalMilliseconds;
 			}
 		}
 		
@@ -372,13 +361,13 @@ namespace GarriTor.Network
 		{
 			get
 			{
-				return (uint)timestamp_;
+				return timestamp_;
 			}
 			
 			set
 			{
                 // Retimes the frame and writes the value into every queued packet.
-                this.timestamp_ = (int)value;
+                this.timestamp_ = value;
                 System.Collections.Generic.SortedDictionary<uint, RTPPacket>.ValueCollection.Enumerator enumerator = sl.Values.GetEnumerator();
 
                 while (enumerator.MoveNext()) {
@@ -403,7 +392,7 @@ namespace GarriTor.Network
 			{
                 // Only a packet arriving at an empty queue sets the frame timestamp.
                 if (sl.Count == 0) {
-                    this.timestamp_ = (int)packet.Timestamp;
+                    this.timestamp_ = packet.Timestamp;
                 }
 
                 // Seeds the lowest sequence from each packet that arrives at an empty queue, then
@@ -425,8 +414,7 @@ namespace GarriTor.Network
                 // instead of throwing.
                 sl[packet.SequenceNumber] = packet;
 
-                DateTime now = DateTime.Now;
-				this.updateTime = now;
+				this.updateTime = DateTime.Now;
 			}
 		}
 

@@ -100,7 +100,6 @@ namespace GarriTor.Network
             uint SIO_UDP_CONNRESET = IOC_IN | IOC_VENDOR | 12;
 
             byte[] optionInValue = { 0x00 };
-            byte[] optionOutValue = null;
 
             // Create a new RTP session depending on RTP / RTCP port
             if (rtpLocal.Port != 0)
@@ -108,12 +107,12 @@ namespace GarriTor.Network
                 // Prepare RTP for receiving data from sender
                 rtp_client = new UdpClient();
                 rtp_client.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReceiveBuffer, 65535);
-                rtp_client.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, ((int)1));
+                rtp_client.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, 1);
                 rtp_client.ExclusiveAddressUse = false;
                 rtp_client.Client.Bind(new IPEndPoint(IPAddress.Any, rtpLocal.Port));
 
                 if (OperatingSystem.IsWindows())
-                    rtp_client.Client.IOControl((int)SIO_UDP_CONNRESET, optionInValue, optionOutValue);
+                    rtp_client.Client.IOControl((int)SIO_UDP_CONNRESET, optionInValue, null);
                 rtp_client.JoinMulticastGroup(rtpRemote.Address);
             }
             else
@@ -127,33 +126,33 @@ namespace GarriTor.Network
                 try
                 {
                     if (OperatingSystem.IsWindows())
-                        rtp_client.Client.IOControl((int)SIO_UDP_CONNRESET, optionInValue, optionOutValue);
+                        rtp_client.Client.IOControl((int)SIO_UDP_CONNRESET, optionInValue, null);
                     rtp_client.JoinMulticastGroup(rtpRemote.Address);
                 }
                 catch (Exception) 
                 {
-                    rtp_client.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, ((int)1));
+                    rtp_client.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, 1);
                     rtp_client.ExclusiveAddressUse = false;
                     rtp_client.Client.Bind(new IPEndPoint(IPAddress.Any, 20000));
 
                     if (OperatingSystem.IsWindows())
-                        rtp_client.Client.IOControl((int)SIO_UDP_CONNRESET, optionInValue, optionOutValue);
+                        rtp_client.Client.IOControl((int)SIO_UDP_CONNRESET, optionInValue, null);
                     rtp_client.JoinMulticastGroup(rtpRemote.Address);
                 }
             }
 
             // Create RTCP Client only if needed
-            if (isRTCPActive_ == true)
+            if (isRTCPActive_)
             {
                 // Prepare RTCP for receiving data from sender
                 rtcp_client = new UdpClient();
                 rtcp_client.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReceiveBuffer, 65535);
-                rtcp_client.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, ((int)1));
+                rtcp_client.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, 1);
                 rtcp_client.ExclusiveAddressUse = false;
                 rtcp_client.Client.Bind(new IPEndPoint(IPAddress.Any, rtcpLocal.Port));
 
                 if (OperatingSystem.IsWindows())
-                    rtcp_client.Client.IOControl((int)SIO_UDP_CONNRESET, optionInValue, optionOutValue);
+                    rtcp_client.Client.IOControl((int)SIO_UDP_CONNRESET, optionInValue, null);
                 rtcp_client.JoinMulticastGroup(rtcpRemote.Address);
             }
 

@@ -346,13 +346,11 @@ public abstract partial class RTPParticipant : System.IDisposable
 	public virtual void StartReceive(RTPCallbacks.RawDataDelegate rtpCallback
 									,RTPCallbacks.RawDataDelegate rtcpCallback)
 	{
-		const bool ready = true;
-
 		if (!IsInitialized)
 			Init();
 
 		// The Session started yet
-		if (receiveEnabled != ready)
+		if (!receiveEnabled)
 		{
 			receiveEnabled = true;
 
@@ -667,7 +665,6 @@ public abstract partial class RTPParticipant : System.IDisposable
             state = (UdpClientState) ar.AsyncState;
 			sendersEP = new IPEndPoint(IPAddress.Any, 0);
 
-			temp = null; 
 			try
 			{
 				// sendersEP is replaced with the datagram's actual source.
@@ -726,7 +723,6 @@ public abstract partial class RTPParticipant : System.IDisposable
 				// Get the data from RTCP server
 				state = (UdpClientState) ar.AsyncState;
 				sendersEP = new IPEndPoint(IPAddress.Any, 0);
-				temp = null; 
 				try
 				{
 					// Get the data from RTP Client

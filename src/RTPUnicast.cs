@@ -97,7 +97,7 @@ namespace GarriTor.Network
                 // Prepare RTP for receiving data from sender
                 rtp_client = new UdpClient();
                 rtp_client.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReceiveBuffer, 65535);
-                rtp_client.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, ((int)1));
+                rtp_client.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, 1);
                 rtp_client.ExclusiveAddressUse = false;
                 rtp_client.Client.Bind(rtpLocal);
 
@@ -117,12 +117,12 @@ namespace GarriTor.Network
             }
 
             // Create RTCP Client only if needed
-            if (isRTCPActive_ == true)
+            if (isRTCPActive_)
             {
                 // Prepare RTCP for receiving data from sender
                 rtcp_client = new UdpClient();
                 rtcp_client.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReceiveBuffer, 65535);
-                rtcp_client.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, ((int)1));
+                rtcp_client.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, 1);
                 rtcp_client.ExclusiveAddressUse = false;
                 if (OperatingSystem.IsWindows())
                     rtcp_client.Client.IOControl((int)SIO_UDP_CONNRESET, optionInValue, null);

@@ -46,13 +46,7 @@ namespace GarriTor.Network
                 catch (SocketException)
                 { }
                 socket_.Close();
-
-                IDisposable disposable = socket_ as IDisposable;
-                if (disposable != null)
-                { 
-                    disposable.Dispose();
-                    
-                }
+                socket_.Dispose();
             }
         }
         virtual protected void Dispose(bool disposing)

@@ -5,7 +5,6 @@ namespace GarriTor.Network.Jitter
     public class InterArrivalJitter
     {
         public InterArrivalJitter()
-            : base()
         {
 
         }
@@ -26,18 +25,13 @@ namespace GarriTor.Network.Jitter
         public double Calculate(RTPPacket packet)
         {
             int d;
-            double currentJitter;
-            int prevTrans;
-            DateTime ptime = packet.CreationTime;
-
-            long ticks = ptime.ToFileTimeUtc();
+            long ticks = packet.CreationTime.ToFileTimeUtc();
             long arrival = ticks / TimeSpan.TicksPerSecond * clockResolution
                 + ticks % TimeSpan.TicksPerSecond * clockResolution / TimeSpan.TicksPerSecond;
 
             int transit = (int)(arrival - packet.Timestamp);
-            prevTrans = this.previousTransit;
 
-            if (prevTrans == 0)
+            if (previousTransit == 0)
             {
 
                 previousTransit = transit;
@@ -45,16 +39,14 @@ namespace GarriTor.Network.Jitter
                 return 0;
             }
 
-            d = transit - prevTrans;
+            d = transit - previousTransit;
 
             previousTransit = transit;
 
             if (d < 0) d = -d;
 
-            currentJitter = (d - jitter) * (1.0 / 16.0) + jitter;
-            
-            jitter = currentJitter;
-            return currentJitter;
+            jitter = (d - jitter) * (1.0 / 16.0) + jitter;
+            return jitter;
         }
 
         public double CurrentJitter

@@ -94,11 +94,9 @@ namespace GarriTor.Network.Jitter
                 else
                 {
 
-                    T frame2 = Activator.CreateInstance<T>();
-                    frame2.AddPacket(packet);
-                    frame = frame2;
-                    ts = frame.Timestamp;
-                    jBuf[ts] = frame;
+                    frame = Activator.CreateInstance<T>();
+                    frame.AddPacket(packet);
+                    jBuf[frame.Timestamp] = frame;
                 }
             } 
 
@@ -136,8 +134,7 @@ namespace GarriTor.Network.Jitter
         }
         void AddFrame(RTPFrame frame)
         {
-            uint ts2 = frame.Timestamp;
-            jBuf[ts2] = frame;
+            jBuf[frame.Timestamp] = frame;
         }
         FrameState GetFrameState(RTPFrame frame)
         {

@@ -127,17 +127,15 @@ namespace GarriTor.Network.Jitter
                     prevTSSet = true;
                 }
 
-                factor = fm;
                 // The tick difference is taken before it is divided by the rate: at 90000,
                 // timestamps 1000 then 4000 give 3000 / 90000 ≈ 0.0333 s, and a further 7000
                 // brings the total to ≈ 0.0667 s.
-                factor = (frame.Timestamp - prevTS) / factor;
+                factor = (frame.Timestamp - prevTS) / fm;
                 prevTS = frame.Timestamp;
 
                 // The presentation time is just an incrementing time.
+                previousTime += factor;
                 rVal = previousTime;
-                rVal += factor;
-                previousTime = rVal;
             }
 
             return rVal;
