@@ -120,19 +120,19 @@ namespace GarriTor.Network
             int l;
             int m;
             int n;
-            int num6;
-            int num7 = 0;
+            int endIndex;
+            int totalLength = 0;
             this.HeaderStripOffset = 0;
-            int num9;
-            int num10;
-            int num11;
+            int frameIndex;
+            int auHeader;
+            int nextLength;
             // An empty list, or one holding only empty buffers, yields null rather than an empty
             // frame.
-            foreach (MediaPackage str2 in bufferList)
+            foreach (MediaPackage package in bufferList)
             {
-                num7 += str2.Buffer.Length;
+                totalLength += package.Buffer.Length;
             }
-            if (num7 == 0)
+            if (totalLength == 0)
             {
                 return null;
             }
@@ -186,19 +186,19 @@ namespace GarriTor.Network
             {
                 j = 0;
                 k = 0;
-                num6 = 0;
-                // num6 is the exclusive end index for this packet: one past i in single-AU mode,
-                // otherwise the end of the list.
+                endIndex = 0;
+                // endIndex is exclusive for this packet: one past i in single-AU mode, otherwise
+                // the end of the list.
                 if (this.SingleAUMode)
                 {
-                    num6 = i + 1;
+                    endIndex = i + 1;
                 }
                 else
                 {
-                    num6 = bufferList.Count;
+                    endIndex = bufferList.Count;
                 }
                 m = i;
-                if (i >= num6)
+                if (i >= endIndex)
                 {
                     break;
                 }
@@ -209,15 +209,15 @@ namespace GarriTor.Network
                 {
                     DecodeHeader(bufferList[m].Buffer);
 
-                    num11 = k + EffectiveDataLength;
-                    if (num11 >= this.MaxPacketSize)
+                    nextLength = k + EffectiveDataLength;
+                    if (nextLength >= this.MaxPacketSize)
                     {
                         break;
                     }
-                    k = num11;
+                    k = nextLength;
                     j++;
                     m++;
-                    if (m >= num6)
+                    if (m >= endIndex)
                     {
                         break;
                     }
@@ -237,36 +237,36 @@ namespace GarriTor.Network
                 rtpPacketData[0] = (byte)(n >> 8);
                 rtpPacketData[1] = ((byte)n);
                 l = 2;
-                num9 = i;
+                frameIndex = i;
                 if (i < i + j) {
                     do {
-                        DecodeHeader(bufferList[num9].Buffer);
+                        DecodeHeader(bufferList[frameIndex].Buffer);
 
                         // The payload length goes in the upper bits with zero index bits. 200
                         // bytes with IndexLength 3 gives 1600, written as 0x06 0x40. Lengths above
                         // 8191 lose high bits in the byte casts.
-                        num10 = EffectiveDataLength << this.MimeDataLayout.IndexLength;
-                        rtpPacketData[l] = (byte)(num10 >> 8);
+                        auHeader = EffectiveDataLength << this.MimeDataLayout.IndexLength;
+                        rtpPacketData[l] = (byte)(auHeader >> 8);
                         l++;
-                        rtpPacketData[l] = (byte)num10;
+                        rtpPacketData[l] = (byte)auHeader;
                         l++;
-                        num9++;
-                    } while (num9 < (i + j));
+                        frameIndex++;
+                    } while (frameIndex < (i + j));
                 }
 
-                num9 = i;
+                frameIndex = i;
                 if (i < i + j)
                 {
                     do
                     {
                         // DecodeHeader is rerun because its shared results were overwritten by the
                         // previous call. The copy starts past the stripped header bytes.
-                        DecodeHeader(bufferList[num9].Buffer);
+                        DecodeHeader(bufferList[frameIndex].Buffer);
 
-                        Array.Copy(bufferList[num9].Buffer, HeaderStripOffset, rtpPacketData, l, EffectiveDataLength);
+                        Array.Copy(bufferList[frameIndex].Buffer, HeaderStripOffset, rtpPacketData, l, EffectiveDataLength);
                         l = EffectiveDataLength + l;
-                        num9++;
-                    } while (num9 < (i + j));
+                        frameIndex++;
+                    } while (frameIndex < (i + j));
                 }
                 rtpPacket = new RTPPacket();
                 rtpPacket.DataPointer = rtpPacketData;
