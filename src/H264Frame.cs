@@ -26,15 +26,15 @@ namespace GarriTor.Network
 
         public override void AddPacket(RTPPacket p)
         {
-            uint seqIndex;
+            uint readOffset;
             uint dest;
-            RTPPacket p2 = null;
+            RTPPacket aggregatedPacket = null;
             UInt16 nalUnitSize;
             byte[] newPayloadData = null;
             byte[] customHeader;
-            UInt32 packetIndex;
+            UInt32 nalUnitIndex;
             byte[] payloadData;
-            IDisposable disposabl;
+            IDisposable disposable;
             bool packetprocessedbefore = false;
 
             byte type = (byte)(p.DataPointer[0] & 0x1F);
@@ -44,26 +44,26 @@ namespace GarriTor.Network
 
             if (type == 24)//this is a aggregated packet
             {
-                seqIndex = 1;
+                readOffset = 1;
                 payloadData = p.DataPointer;
                 int length = GetCustomHeader().Length;
                 newPayloadData = new byte[p.DataSize + length];
-                packetIndex = 0;
+                nalUnitIndex = 0;
                 dest = 0;
                 if (4 >= p.DataSize)
                     return;
 
                 do
                 {
-                    nalUnitSize = (ushort)(payloadData[seqIndex] << 8);
-                    seqIndex++;
-                    nalUnitSize |= payloadData[seqIndex];
-                    seqIndex++;
+                    nalUnitSize = (ushort)(payloadData[readOffset] << 8);
+                    readOffset++;
+                    nalUnitSize |= payloadData[readOffset];
+                    readOffset++;
                     //the nal unit must lie within the received payload
-                    if (seqIndex + nalUnitSize > p.DataSize || seqIndex + nalUnitSize > payloadData.Length)
+                    if (readOffset + nalUnitSize > p.DataSize || readOffset + nalUnitSize > payloadData.Length)
                         return;
                     //copy custom header
-                    if (packetIndex > 0 && GetCustomHeader() != null)
+                    if (nalUnitIndex > 0 && GetCustomHeader() != null)
                     {
                         customHeader = GetCustomHeader();
                         long required = (long)dest + customHeader.Length + nalUnitSize;
@@ -75,25 +75,25 @@ namespace GarriTor.Network
                     //copy the rest
                     if ((long)dest + nalUnitSize > newPayloadData.Length)
                         Array.Resize<byte>(ref newPayloadData, (int)(dest + nalUnitSize));
-                    Array.Copy(payloadData, seqIndex, newPayloadData, dest, nalUnitSize);
-                    seqIndex = nalUnitSize + seqIndex;
+                    Array.Copy(payloadData, readOffset, newPayloadData, dest, nalUnitSize);
+                    readOffset = nalUnitSize + readOffset;
                     dest = nalUnitSize + dest;
-                    packetIndex++;
-                } while ((seqIndex + 3) < p.DataSize);
+                    nalUnitIndex++;
+                } while ((readOffset + 3) < p.DataSize);
 
                 //now create a packet of the data
                 if (dest == 0)
                     return;
 
                 Array.Resize<byte>(ref newPayloadData, (int)dest);
-                p2 = new RTPPacket();
-                p2.DataPointer = newPayloadData;
-                p2.Timestamp = p.Timestamp;
-                p2.SequenceNumber = p.SequenceNumber;
-                p2.SSRC = p.SSRC;
-                p2.PayloadType = p.PayloadType;
-                p2.Marker = p.Marker;
-                AddPacketToQueue(p2);
+                aggregatedPacket = new RTPPacket();
+                aggregatedPacket.DataPointer = newPayloadData;
+                aggregatedPacket.Timestamp = p.Timestamp;
+                aggregatedPacket.SequenceNumber = p.SequenceNumber;
+                aggregatedPacket.SSRC = p.SSRC;
+                aggregatedPacket.PayloadType = p.PayloadType;
+                aggregatedPacket.Marker = p.Marker;
+                AddPacketToQueue(aggregatedPacket);
                 packetprocessedbefore = true;
             }
 
@@ -105,9 +105,9 @@ namespace GarriTor.Network
                 AddPacketToQueue(p);
             else
             {
-                disposabl = p as IDisposable;
-                if (null != disposabl)
-                    disposabl.Dispose();
+                disposable = p as IDisposable;
+                if (null != disposable)
+                    disposable.Dispose();
             }
                 
         }
@@ -115,7 +115,7 @@ namespace GarriTor.Network
         {
             RTPPacket p;
             UInt32 startOffset;
-            UInt32 nalType = offset;
+            UInt32 writeOffset = offset;
 
             bool completeFlagReached = false;
 
@@ -124,7 +124,7 @@ namespace GarriTor.Network
             {
                 customHeader = GetCustomHeader();
                 Array.Copy(customHeader, 0, Buffer, offset, customHeader.Length);
-                nalType = (uint)customHeader.Length + offset;
+                writeOffset = (uint)customHeader.Length + offset;
             }
 
             IDisposable disposable;
@@ -189,8 +189,8 @@ namespace GarriTor.Network
 
                         }
                     }
-                    Array.Copy(p.DataPointer, startOffset, Buffer, nalType, p.DataSize - startOffset);
-                    nalType = p.DataSize - startOffset + nalType;
+                    Array.Copy(p.DataPointer, startOffset, Buffer, writeOffset, p.DataSize - startOffset);
+                    writeOffset = p.DataSize - startOffset + writeOffset;
                     disposable = p as IDisposable;
                     if (null != disposable)
                         disposable.Dispose();
@@ -198,7 +198,7 @@ namespace GarriTor.Network
                     // Has been disposed. // copyed data is no longer avalilable in this packet.
                 } while (PacketCount > 0);
                 if (completeFlagReached)
-                    return nalType;
+                    return writeOffset;
             }
             return offset;
         }

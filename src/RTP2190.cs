@@ -44,19 +44,19 @@ namespace GarriTor.Network
             }
             else
             {
-                RTP2190_ModeBase base2 = new RTP2190_ModeBase();
-                int num2;
+                RTP2190_ModeBase commonHeader = new RTP2190_ModeBase();
+                int payloadLength;
                 // The common header is parsed from a copy of offset, so the chosen mode parser
                 // starts reading at the same position.
-                int num = offset;
-                base2.ParseData(buffer, ref num);
-                base.StartBitOffset = base2.SBit;
-                base.EndBitOffset = base2.EBit;
+                int commonOffset = offset;
+                commonHeader.ParseData(buffer, ref commonOffset);
+                base.StartBitOffset = commonHeader.SBit;
+                base.EndBitOffset = commonHeader.EBit;
                 // The three conditions cannot overlap: F false selects A, F true with PB false
                 // selects B, and both true selects C. Each mode needs at least 6, 10 or 14 buffer
                 // bytes; if the buffer is shorter, the packet is marked invalid and the method
                 // returns with the payload untouched.
-                if (!base2.F)
+                if (!commonHeader.F)
                 {
                     if ((buffer.Length - 6) < 0)
                     {
@@ -66,7 +66,7 @@ namespace GarriTor.Network
                     this.mode = RTP2190Modes.MODE_A;
                     this.modeA.ParseData(buffer, ref offset);
                 }
-                if (base2.F && !base2.PB)
+                if (commonHeader.F && !commonHeader.PB)
                 {
                     if ((buffer.Length - 10) < 0)
                     {
@@ -76,7 +76,7 @@ namespace GarriTor.Network
                     this.mode = RTP2190Modes.MODE_B;
                     this.modeB.ParseData(buffer, ref offset);
                 }
-                if (base2.F && base2.PB)
+                if (commonHeader.F && commonHeader.PB)
                 {
                     if ((buffer.Length - 14) < 0)
                     {
@@ -90,15 +90,15 @@ namespace GarriTor.Network
                 // payload. If no bytes remain after the header, the packet is invalid.
                 if (offset != 0)
                 {
-                    num2 = base.DataPointer.Length - offset;
-                    if (num2 < 1)
+                    payloadLength = base.DataPointer.Length - offset;
+                    if (payloadLength < 1)
                     {
                         base.IsValidPacket = false;
                     }
                     else
                     {
-                        base.DataPointer = new byte[num2];
-                        Array.Copy(buffer, offset, base.DataPointer, 0, num2);
+                        base.DataPointer = new byte[payloadLength];
+                        Array.Copy(buffer, offset, base.DataPointer, 0, payloadLength);
                     }
                 }
             }

@@ -86,15 +86,14 @@ namespace GarriTor.Network
         {
             base.ToByteArray(buffer, ref offset);
 
-            byte tmp;
-            tmp = (byte)(Convert.ToByte(Intercoded)<<4);
+            byte intercodedBit = (byte)(Convert.ToByte(Intercoded)<<4);
             // Each flag is added and the sum shifted once more, so U ends at bit 3, S at bit 2 and
             // A at bit 1: U 1, S 0, A 1 gives 2, then 4, then 10 (0x0A).
-            int tmp2 = Convert.ToByte(UnrestrictedMotionVector)<<1;
-            tmp2 = (tmp2 + Convert.ToByte(SyntaxBasedArithmeticCoding)) << 1;
-            tmp2 = (tmp2 + Convert.ToByte(AdvancedPrediction)) << 1;
+            int usaBits = Convert.ToByte(UnrestrictedMotionVector)<<1;
+            usaBits = (usaBits + Convert.ToByte(SyntaxBasedArithmeticCoding)) << 1;
+            usaBits = (usaBits + Convert.ToByte(AdvancedPrediction)) << 1;
             // ORing with the existing octet keeps the Src bits the base method wrote there.
-            buffer[offset] = (byte)(tmp|tmp2|buffer[offset]);
+            buffer[offset] = (byte)(intercodedBit|usaBits|buffer[offset]);
             offset++;
 
             // DBQ is masked into bits 5-3 and TRB into bits 2-0, so each keeps only its low three

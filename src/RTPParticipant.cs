@@ -242,16 +242,16 @@ public abstract partial class RTPParticipant : System.IDisposable
     #region public RTPSenderInformation RTPSenderInformation
     public GarriTor.Network.Information.RTPSenderInformation RTPSenderInformation
     {
-        get { return this.rTPSenderInformation; }
-        set { this.rTPSenderInformation = value; }
+        get { return this.rtpSenderInformation_; }
+        set { this.rtpSenderInformation_ = value; }
     }
     #endregion
 
     #region public RTPReceiverInformation RTPReceiverInformation
     public GarriTor.Network.Information.RTPReceiverInformation RTPReceiverInformation
     {
-        get { return this.rTPReceiverInformation; }
-        set { this.rTPReceiverInformation = value; }
+        get { return this.rtpReceiverInformation_; }
+        set { this.rtpReceiverInformation_ = value; }
     }
     #endregion
 
@@ -441,10 +441,10 @@ public abstract partial class RTPParticipant : System.IDisposable
 
 		byte[] tosend = PrepareSendRTP(packet);
 
-		int t = rtp_client.Send(tosend, tosend.Length, endpoint);
+		int sent = rtp_client.Send(tosend, tosend.Length, endpoint);
 		// The counters and sequence number advance only when Send reports every byte written. For
 		// example, a 172-byte datagram with a 12-byte header adds 160 to OctetCount.
-		if (t == tosend.Length)
+		if (sent == tosend.Length)
 		{
 			this.SequenceNumber ++;
 			this.packetCount_++;
@@ -570,8 +570,8 @@ public abstract partial class RTPParticipant : System.IDisposable
 	{
 		byte[] tosend = null;
 		
-		uint t1 = packet.SSRC;
-        uint t2 = packet.SequenceNumber;
+		uint oldSSRC = packet.SSRC;
+        uint oldSequenceNumber = packet.SequenceNumber;
         
         packet.SSRC = this.SSRC; 
         packet.SequenceNumber = (uint)this.SequenceNumber;  
@@ -585,8 +585,8 @@ public abstract partial class RTPParticipant : System.IDisposable
 
 		Array.Resize(ref tosend, (int)l);
 
-        packet.SSRC = t1;
-        packet.SequenceNumber = t2;
+        packet.SSRC = oldSSRC;
+        packet.SequenceNumber = oldSequenceNumber;
 
 		return tosend;
 	}
@@ -609,7 +609,7 @@ public abstract partial class RTPParticipant : System.IDisposable
 	}
 	#endregion
 
-	#region void EndSendTo(IAsyncRsult ar)
+	#region void EndSendTo(IAsyncResult ar)
 	/// <summary>
 	/// The cast relies on BeginSendTo having supplied the UdpClient as the async state.
 	/// </summary>
@@ -756,7 +756,7 @@ public abstract partial class RTPParticipant : System.IDisposable
 	}
 	#endregion
 			
-	#region propotected virtual void Dispose(bool disposing) 
+	#region protected virtual void Dispose(bool disposing)
 	/// <summary>
 	/// Releases managed resources only when called with true, as Dispose() does.
 	/// </summary>
@@ -786,8 +786,8 @@ public abstract partial class RTPParticipant : System.IDisposable
     protected static int constRTCPTimerPeriod;
     protected static int SendBufferSize;
     protected static int ReceiveBufferSize;
-    private GarriTor.Network.Information.RTPSenderInformation rTPSenderInformation;
-    private GarriTor.Network.Information.RTPReceiverInformation rTPReceiverInformation;
+    private GarriTor.Network.Information.RTPSenderInformation rtpSenderInformation_;
+    private GarriTor.Network.Information.RTPReceiverInformation rtpReceiverInformation_;
     #endregion
 
     #region Private Methods

@@ -15,7 +15,7 @@ namespace GarriTor.Network.Jitter
     {
         // Default RTP clock (good for most payload types, though not
         // all).
-        private double fm;
+        private double clockResolution;
 
         // Most recently received SenderReport
         private RTCPSR currentSR;
@@ -47,7 +47,7 @@ namespace GarriTor.Network.Jitter
             currentSR = null;
             prevTSSet = false;
             // 90000 ticks per second is the default rate, so a step of 3000 ticks maps to 1/30 s.
-            fm = 90000;
+            clockResolution = 90000;
             offsetDefined = false;
             previousTime = 0;
         }
@@ -89,12 +89,12 @@ namespace GarriTor.Network.Jitter
         {
             get
             {
-                return fm;
+                return clockResolution;
             }
             // Not locked; time already accumulated is not rescaled when the rate changes.
             set
             {
-                fm = value;
+                clockResolution = value;
             }
         }
 
@@ -130,7 +130,7 @@ namespace GarriTor.Network.Jitter
                 // The tick difference is taken before it is divided by the rate: at 90000,
                 // timestamps 1000 then 4000 give 3000 / 90000 ≈ 0.0333 s, and a further 7000
                 // brings the total to ≈ 0.0667 s.
-                factor = (frame.Timestamp - prevTS) / fm;
+                factor = (frame.Timestamp - prevTS) / clockResolution;
                 prevTS = frame.Timestamp;
 
                 // The presentation time is just an incrementing time.
