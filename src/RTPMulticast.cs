@@ -106,7 +106,7 @@ namespace GarriTor.Network
             {
                 // Prepare RTP for receiving data from sender
                 rtp_client = new UdpClient();
-                rtp_client.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReceiveBuffer, 65535);
+                rtp_client.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReceiveBuffer, ReceiveBufferSize);
                 rtp_client.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, 1);
                 rtp_client.ExclusiveAddressUse = false;
                 rtp_client.Client.Bind(new IPEndPoint(IPAddress.Any, rtpLocal.Port));
@@ -121,7 +121,7 @@ namespace GarriTor.Network
 
                 // Prepare RTP for sending data
                 rtp_client = new UdpClient();
-                rtp_client.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.SendBuffer, 1500);
+                rtp_client.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.SendBuffer, SendBufferSize);
 
                 try
                 {
@@ -146,7 +146,7 @@ namespace GarriTor.Network
             {
                 // Prepare RTCP for receiving data from sender
                 rtcp_client = new UdpClient();
-                rtcp_client.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReceiveBuffer, 65535);
+                rtcp_client.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReceiveBuffer, ReceiveBufferSize);
                 rtcp_client.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, 1);
                 rtcp_client.ExclusiveAddressUse = false;
                 rtcp_client.Client.Bind(new IPEndPoint(IPAddress.Any, rtcpLocal.Port));

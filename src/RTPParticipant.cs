@@ -166,7 +166,7 @@ public abstract partial class RTPParticipant : System.IDisposable
 		Active     = true;
 		tp         = 0; 
 		tc         = 0;
-		tn         = 5000; // The Inteval in miliseconds
+		tn         = (uint)constRTCPTimerPeriod; // The Inteval in miliseconds
 		initial    = true;
 		pmembers   = 1; // To code an RTP session as a one-to-one unicast session, 
 		// senders should not increment members when they receive RTP or RTCP packets from new
