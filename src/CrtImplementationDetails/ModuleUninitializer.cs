@@ -4,7 +4,7 @@ using System.Runtime.CompilerServices;
 using System.Runtime.ConstrainedExecution;
 using System.Security;
 using System.Threading;
-namespace b
+namespace CrtImplementationDetails
 {
 	internal class ModuleUninitializer : Stack
 	{
