@@ -55,12 +55,12 @@ namespace GarriTor.Network
 			isExpired_ = false;
 		}
 		
-		private void destructor() {
+		private void DisposeManagedResources() {
 			// Disposes the collection only when it implements IDisposable; otherwise nothing
 			// happens.
-			IDisposable temp = this.sl as IDisposable;
-			if (null != temp)
-				temp.Dispose();
+			IDisposable disposable = this.sl as IDisposable;
+			if (null != disposable)
+				disposable.Dispose();
 		}
 		
 		/// <summary>
@@ -99,17 +99,17 @@ namespace GarriTor.Network
                 int customHeaderSize = 0;
                 // Read once into a local, so the length used for sizing matches the bytes copied
                 // even if SetCustomHeader runs meanwhile.
-                byte[] temp = customHeader;
+                byte[] header = customHeader;
 
-				if (temp != null) {
-					customHeaderSize = temp.Length;
+				if (header != null) {
+					customHeaderSize = header.Length;
 				}
 
 				// Upper bound; merged boundary bytes make the result shorter, so it is trimmed
 				// after the loop.
 				byte[] FrameData = new byte[pushedBytes + customHeaderSize];
-				if (temp != null) {
-					Array.Copy(temp, 0, FrameData, 0, customHeaderSize);
+				if (header != null) {
+					Array.Copy(header, 0, FrameData, 0, customHeaderSize);
 				}
 
                 uint fdSize = (uint)customHeaderSize;
@@ -423,7 +423,7 @@ namespace GarriTor.Network
         protected virtual void Dispose(bool disposing)
         {
             if (disposing)
-                destructor();
+                DisposeManagedResources();
         }
 
         public void Dispose()
