@@ -419,10 +419,10 @@ public abstract partial class RTPParticipant : System.IDisposable
 		if (packet.Contains(RTCPType.RR) || packet.Contains(RTCPType.SR))
 			ri.ReportsSent++;
 		
-        byte[] array = packet.ToByteArray();
+        byte[] datagram = packet.ToByteArray();
         // The send only starts here and EndSendTo completes it on another thread, so the method
         // returns 0 whether or not delivery succeeded.
-        this.BeginSendTo(rtcp_client, array, array.Length, endpoint);
+        this.BeginSendTo(rtcp_client, datagram, datagram.Length, endpoint);
 
 		return 0;
 	}
@@ -657,7 +657,7 @@ public abstract partial class RTPParticipant : System.IDisposable
 		// null address and zero port number. It is default value for connectionless sockets.
         UdpClientState state = null;
         IPEndPoint sendersEP = null;
-		byte[] temp = null; 
+		byte[] datagram = null; 
 
 		if (this.receiveEnabled)
 		{
@@ -668,7 +668,7 @@ public abstract partial class RTPParticipant : System.IDisposable
 			try
 			{
 				// sendersEP is replaced with the datagram's actual source.
-				temp = state.udpClient.EndReceive(ar, ref sendersEP);
+				datagram = state.udpClient.EndReceive(ar, ref sendersEP);
 
 				// Check the client type if some callback is defined and check the sender type
 				// if a sender has to be checked 
@@ -677,8 +677,8 @@ public abstract partial class RTPParticipant : System.IDisposable
 				{
 					// Datagrams go without statistics when no callback is set or the sender is
 					// filtered out.
-					state.callback(temp, sendersEP);
-					this.UpdateRTPStatistic(temp);
+					state.callback(datagram, sendersEP);
+					this.UpdateRTPStatistic(datagram);
 				}
 			}
 			catch(Exception er)
@@ -714,7 +714,7 @@ public abstract partial class RTPParticipant : System.IDisposable
 		// so now we have an access to the request etc.
         UdpClientState state = null;
         IPEndPoint sendersEP = null;
-		byte[] temp = null; 
+		byte[] datagram = null; 
 		
 		try 
 		{
@@ -726,17 +726,17 @@ public abstract partial class RTPParticipant : System.IDisposable
 				try
 				{
 					// Get the data from RTP Client
-					temp = state.udpClient.EndReceive(ar, ref sendersEP);
+					datagram = state.udpClient.EndReceive(ar, ref sendersEP);
 
 					// Check the client type if some callback is defined and check the sender type
 					// if a sender has to be checked 
 					// if a sender is sender in supported list
 					if (state.callback != null && this.IsValidSender(sendersEP))
                     {
-						state.callback(temp, sendersEP);
+						state.callback(datagram, sendersEP);
 						// Statistics are parsed only after the user callback has returned
 						// normally.
-						this.UpdateRTCPStatistic(temp, sendersEP);
+						this.UpdateRTCPStatistic(datagram, sendersEP);
                     }
 				}
 				catch(Exception)
