@@ -134,9 +134,9 @@ namespace GarriTor.Network
                         // a mask with low byte 0xF8: bits 3 to 7 come from the buffer and bits 0
                         // to 2 from the packet. Because the test is fdSize above zero, the merge
                         // can also touch the last custom header byte.
-                        byte mergedint = (byte)(FrameData[fdSize - 1] & mask);
-                        mergedint |= (byte)((pkt.DataPointer[0] & ~mask) | mergedint);
-                        FrameData[fdSize - 1] = mergedint;
+                        byte merged = (byte)(FrameData[fdSize - 1] & mask);
+                        merged |= (byte)((pkt.DataPointer[0] & ~mask) | merged);
+                        FrameData[fdSize - 1] = merged;
                         // The packet's first byte is already folded in, so copying starts one byte
                         // later and the frame comes out one byte shorter.
                         start = 1;
