@@ -390,14 +390,11 @@ namespace GarriTor.Network
 		{
             lock(this.sl)
 			{
-                // Only a packet arriving at an empty queue sets the frame timestamp.
+                // Only a packet arriving at an empty queue sets the frame timestamp. It also
+                // seeds the lowest sequence, which later packets lower whenever a smaller number
+                // arrives.
                 if (sl.Count == 0) {
                     this.timestamp_ = packet.Timestamp;
-                }
-
-                // Seeds the lowest sequence from each packet that arrives at an empty queue, then
-                // lowers it whenever a smaller number arrives.
-                if (sl.Count == 0) {
                     this.lowestSequence_ = packet.SequenceNumber;
 				}
 				else if (lowestSequence_ > packet.SequenceNumber) {
